@@ -426,6 +426,18 @@ namespace speedlive_cs_dll
 			Int32 dispatch_src
 			);
 
+		public static void speedlive_switch_dispatch(IntPtr hVidDisp, Int32 dispatch_src)
+		{
+			try
+			{
+				speedlive_switch_dispatch_cs(hVidDisp, dispatch_src);
+			}
+			catch (System.Exception)
+			{
+
+			}
+		}
+
 		[DllImport("speedlive.dll", EntryPoint = "speedlive_set_data_param_cs")]
 		private extern static Int32 speedlive_set_data_param_cs
 			(
@@ -433,10 +445,42 @@ namespace speedlive_cs_dll
 			IntPtr playback_param
 			);
 
+		public static void speedlive_set_data_param(IntPtr hVidDisp, ref speedliveCS.data_setup_t data_param)
+		{
+			try
+			{
+				IntPtr ptrDataSetup = Marshal.AllocHGlobal(
+				Marshal.SizeOf(data_param));
+				Marshal.StructureToPtr(data_param, ptrDataSetup, false);
+
+				speedlive_set_data_param_cs(hVidDisp, ptrDataSetup);
+
+				Marshal.FreeHGlobal(ptrDataSetup);
+			}
+			catch (System.Exception)
+			{
+
+			}
+		}
+
 		[DllImport("speedlive.dll", EntryPoint = "speedlive_get_action_cs")]
 		private extern static Int32 speedlive_get_action_cs
 			(
 			);
+
+		public static Int32 speedlive_get_action()
+		{
+			Int32 val_int = 0;
+			try
+			{
+				val_int = speedlive_get_action_cs();
+			}
+			catch (System.Exception)
+			{
+
+			}
+			return val_int;
+		}
 
 		[DllImport("speedlive.dll", EntryPoint = "speedlive_get_dll_ver_cs")]
 		private extern static void speedlive_get_dll_ver_cs
