@@ -225,8 +225,9 @@ int32_t speedlive_switch_dispatch_cs(session *s, int32_t dispatch_src)
 
 int32_t speedlive_get_action_cs(void)
 {
-	fprintf(stderr, "speedlive_get_action -> %d\n", opened ? opened->action : 0);
-	return opened ? opened->action : 0;
+	int32_t action = opened ? opened->action : 0;
+	fprintf(stderr, "speedlive_get_action -> %d\n", action);
+	return action;
 }
 
 void speedlive_get_dll_ver_cs(int32_t *dll_ver)
