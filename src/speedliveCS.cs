@@ -385,6 +385,7 @@ namespace speedlive_cs_dll
 
 				speedlive_set_streaming_param_cs(hVidDisp, ptrStreamingSetup);
 
+				Marshal.DestroyStructure(ptrStreamingSetup, typeof(speedliveCS.streaming_setup_t));
 				Marshal.FreeHGlobal(ptrStreamingSetup);
 			}
 			catch (System.Exception)
@@ -411,6 +412,7 @@ namespace speedlive_cs_dll
 
 				speedlive_set_record_param_cs(hVidDisp, ptrRecordSetup);
 
+				Marshal.DestroyStructure(ptrRecordSetup, typeof(speedliveCS.record_setup_t));
 				Marshal.FreeHGlobal(ptrRecordSetup);
 			}
 			catch (System.Exception)
@@ -455,6 +457,7 @@ namespace speedlive_cs_dll
 
 				speedlive_set_data_param_cs(hVidDisp, ptrDataSetup);
 
+				Marshal.DestroyStructure(ptrDataSetup, typeof(speedliveCS.data_setup_t));
 				Marshal.FreeHGlobal(ptrDataSetup);
 			}
 			catch (System.Exception)
@@ -540,12 +543,16 @@ namespace speedlive_cs_dll
 				IntPtr ptrSpeedliveInfo = Marshal.AllocHGlobal(
 				  Marshal.SizeOf(info));
 				Marshal.StructureToPtr(info, ptrSpeedliveInfo, false);
+				// The native call may put its own file name pointer in place of this copy's (file_name
+				// leads record_info), so the copy is kept here and freed after the read-back.
+				IntPtr ptrFileName = Marshal.ReadIntPtr(ptrSpeedliveInfo, (int)Marshal.OffsetOf(typeof(speedliveCS.speedlive_info_t), "record_info"));
 
 				speedlive_get_info_cs(hVidDisp, ptrSpeedliveInfo, reset);
 
 				// The read-back must come before FreeHGlobal, because the buffer is invalid after
 				// it.
 				info = (speedliveCS.speedlive_info_t)Marshal.PtrToStructure(ptrSpeedliveInfo, typeof(speedliveCS.speedlive_info_t));
+				Marshal.FreeCoTaskMem(ptrFileName);
 				Marshal.FreeHGlobal(ptrSpeedliveInfo);
 			}
 			catch (System.Exception)

@@ -17,6 +17,12 @@ namespace speedlive_cs_dll.Tests
 
 		public void Dispose() => Directory.Delete(dir, true);
 
+		/// <summary>glibc's malloc counters; uordblks is the bytes handed out in all arenas.</summary>
+		struct mallinfo2_t { public nuint arena, ordblks, smblks, hblks, hblkhd, usmblks, fsmblks, uordblks, fordblks, keepcost; }
+
+		[DllImport("libc")]
+		static extern mallinfo2_t mallinfo2();
+
 		static IntPtr Open(Int32 width, Int32 height)
 		{
 			IntPtr hVidDisp = IntPtr.Zero;
@@ -146,6 +152,13 @@ namespace speedlive_cs_dll.Tests
 			string path = Path.Combine(dir, "rec.bin");
 			Assert.Equal((path, 2), (info.record_info.file_name, info.record_info.kb_size));
 			Assert.Equal(frame, File.ReadAllBytes(path));
+
+			// Polling with the same info hands the read-back file name in again; the native copy
+			// made of it must be freed each time.
+			nuint before = mallinfo2().uordblks;
+			for (int i = 0; i < 1000; i++)
+				speedliveCS.speedlive_get_info(hVidDisp, ref info, 0);
+			Assert.InRange((long)(mallinfo2().uordblks - before), long.MinValue, 1000 * path.Length / 2);
 			speedliveCS.speedlive_close(hVidDisp);
 		}
 
