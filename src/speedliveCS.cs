@@ -399,7 +399,7 @@ namespace speedlive_cs_dll
 		private extern static Int32 speedlive_set_record_param_cs
 			(
 			IntPtr hVidDisp,
-			IntPtr playback_param
+			IntPtr record_param
 			);
 		public static void speedlive_set_record_param(IntPtr hVidDisp, ref speedliveCS.record_setup_t record_param)
 
@@ -444,7 +444,7 @@ namespace speedlive_cs_dll
 		private extern static Int32 speedlive_set_data_param_cs
 			(
 			IntPtr hVidDisp,
-			IntPtr playback_param
+			IntPtr data_param
 			);
 
 		public static void speedlive_set_data_param(IntPtr hVidDisp, ref speedliveCS.data_setup_t data_param)
@@ -592,7 +592,7 @@ namespace speedlive_cs_dll
 		private extern static void speedlive_get_plbck_status_cs
 			(
 			IntPtr hVidDisp,
-			IntPtr playbacck_statues
+			IntPtr player_status
 			);
 
 		/// <summary>
