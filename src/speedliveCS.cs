@@ -747,8 +747,7 @@ namespace speedlive_cs_dll
 			if (len != 0)
 				for (i = 0; i < len && i < CA.Length - 1; i++) CA[i] = S[i];
 
-			// Terminates right after the text if it fits, otherwise in the last slot. For the
-			// 250-char case that is CA[199].
+			// Terminates right after the text if it fits, otherwise in the last slot.
 			CA[len < CA.Length ? len : CA.Length - 1] = '\0';
 		}
 	}

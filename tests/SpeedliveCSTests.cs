@@ -223,7 +223,7 @@ namespace speedlive_cs_dll.Tests
 			}
 			Assert.Equal("abc\0x", new string(Fill("abc", 5)));
 			Assert.Equal("abcd\0", new string(Fill("abcdef", 5)));
-			Assert.Equal('\0', Fill(new string('a', 250), 200)[199]);
+			Assert.Equal('\0', Fill(new string('a', 250), file_name_length)[file_name_length - 1]);
 			Assert.Equal("\0xx", new string(Fill(null, 3)));
 			Assert.Equal("\0xx", new string(Fill("", 3)));
 		}
